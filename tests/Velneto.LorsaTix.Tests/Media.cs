@@ -1,0 +1,61 @@
+using System.Globalization;
+using System.IO;
+using Velneto.LorsaTix.Wizard;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Velneto.LorsaTix.Tests
+{
+    /// <summary>
+    /// The media folder that the in-process tests share: WizardData reads its file once a process.
+    /// </summary>
+    public static class Media
+    {
+        public const string Xml = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<setupwizard>
+  <info>
+    <info title=""Test Scanner"" titlevrs=""Test Scanner VRS"" mfgdir=""Velneto"" modeldir=""LorsaTix"" hardwarewait=""45"" type=""0""/>
+    <supported skipserver=""0""/>
+    <hardware usb=""1"" pairingid=""1"" wifi=""1"" ether=""0"" default=""usb"" connectionmix=""0""/>
+    <website software=""http://sw.example/%model%"" application=""http://app.example/%model%/%swkey%"" troubleshooting=""http://help.example/""/>
+    <uninstall publisher=""Velneto"" publisherurl=""http://velneto.example/"" supporturl=""http://support.example/""/>
+    <data version=""1.0"" year=""2026""/>
+  </info>
+  <title><de>Testscanner</de></title>
+  <models>
+    <model number=""1234"" name=""Scanner 1234"" usb=""1"" pairingid=""0""/>
+    <model number=""5678"" name=""Scanner 5678"" link=""s5678"" swkey=""key5678"" usb=""1"" pairingid=""1""/>
+    <model number=""5679"" map=""5678""/>
+  </models>
+  <install><removesection><id>Documentation</id><id>NoSuchPage</id></removesection></install>
+</setupwizard>
+";
+
+        public static readonly string Root;
+
+        static Media()
+        {
+            Root = NewFolder("media");
+            Helper.RootDirectory = Path.Combine(Root, "setup");
+            Directory.CreateDirectory(Helper.RootDirectory);
+            File.WriteAllText(Path.Combine(Helper.RootDirectory, "setupwizard.xml"), Xml);
+
+            CultureInfo culture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
+            WizardData.ReadXml(Path.Combine(Helper.RootDirectory, "setupwizard.xml"));
+            CultureInfo.CurrentUICulture = culture;
+        }
+
+        public static void Init()
+        {
+        }
+
+        public static string NewFolder(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "lorsatix-tests", name + "-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+    }
+}
