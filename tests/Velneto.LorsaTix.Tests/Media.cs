@@ -40,6 +40,14 @@ namespace Velneto.LorsaTix.Tests
             Helper.RootDirectory = Path.Combine(Root, "setup");
             Directory.CreateDirectory(Helper.RootDirectory);
             File.WriteAllText(Path.Combine(Helper.RootDirectory, "setupwizard.xml"), Xml);
+            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "helper.exe"), Path.Combine(Helper.RootDirectory, "helper.exe"));
+            Directory.CreateDirectory(Path.Combine(Helper.DataDirectory, "de"));
+            File.WriteAllText(Path.Combine(Helper.DataDirectory, "de", "1234.png"), "");
+            Directory.CreateDirectory(Path.Combine(Root, "drivers"));
+            File.WriteAllText(Path.Combine(Root, "drivers", "drv1234.sh"), "#!/bin/sh\nexit 0\n");
+            File.WriteAllText(Path.Combine(Root, "setup.txt"),
+                "drivers Drv1234 drivers/drv1234.sh\ndrivers Drv5678 drivers/drv5678.sh\n" +
+                "languages de setup/data/de\nlanguages fr setup/data/fr\n");
 
             CultureInfo culture = CultureInfo.CurrentUICulture;
             CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
