@@ -8,11 +8,9 @@ using System.Threading;
 using System.IO;
 using System.Security.AccessControl;
 
-using Velneto.LorsaTix.OS.Interfaces;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.Wizard;
-using Velneto.LorsaTix.Error;
 using System.Security.Principal;
 
 namespace Velneto.LorsaTix.SetupWizard

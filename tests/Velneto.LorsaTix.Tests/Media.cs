@@ -42,11 +42,13 @@ namespace Velneto.LorsaTix.Tests
             File.WriteAllText(Path.Combine(Helper.RootDirectory, "setupwizard.xml"), Xml);
             File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "helper.exe"), Path.Combine(Helper.RootDirectory, "helper.exe"));
             Directory.CreateDirectory(Path.Combine(Helper.DataDirectory, "de"));
-            File.WriteAllText(Path.Combine(Helper.DataDirectory, "de", "1234.png"), "");
+            new System.Drawing.Bitmap(120, 30).Save(Path.Combine(Helper.DataDirectory, "de", "1234.png"), System.Drawing.Imaging.ImageFormat.Png);
+            Directory.CreateDirectory(Path.Combine(Helper.UninstallerDirectory, Helper.NetDirectory));
+            File.WriteAllText(Path.Combine(Helper.UninstallerDirectory, Helper.NetDirectory, "set_up_unwizard.exe"), "");
             Directory.CreateDirectory(Path.Combine(Root, "drivers"));
-            File.WriteAllText(Path.Combine(Root, "drivers", "drv1234.sh"), "#!/bin/sh\nexit 0\n");
+            Script(Path.Combine(Root, "drivers", "drv1234.sh"), "exit 0");
             File.WriteAllText(Path.Combine(Root, "setup.txt"),
-                "drivers Drv1234 drivers/drv1234.sh\ndrivers Drv5678 drivers/drv5678.sh\n" +
+                "drivers 1234 drivers/drv1234.sh\ndrivers 5678 drivers/drv5678.sh\n" +
                 "languages de setup/data/de\nlanguages fr setup/data/fr\n");
 
             CultureInfo culture = CultureInfo.CurrentUICulture;
@@ -57,6 +59,15 @@ namespace Velneto.LorsaTix.Tests
 
         public static void Init()
         {
+        }
+
+        /// <summary>
+        /// An executable shell script that runs the commands.
+        /// </summary>
+        public static void Script(string file, string commands)
+        {
+            File.WriteAllText(file, "#!/bin/sh\n" + commands + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
         }
 
         public static string NewFolder(string name)

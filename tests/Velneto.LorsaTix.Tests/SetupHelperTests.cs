@@ -20,11 +20,11 @@ namespace Velneto.LorsaTix.Tests
             Assert.Null(helper.Run());
 
             bool install = false;
-            Assert.Equal(Path.Combine(Media.Root, "drivers", "drv1234.sh"), helper.FindItem(SetupHelper.Section.Drivers, "DRV1234", ref install));
+            Assert.Equal(Path.Combine(Media.Root, "drivers", "drv1234.sh"), helper.FindItem(SetupHelper.Section.Drivers, "1234", ref install));
             Assert.True(install);
-            Assert.NotNull(helper.FindItem(SetupHelper.Section.Drivers, "drv5678", ref install));
+            Assert.NotNull(helper.FindItem(SetupHelper.Section.Drivers, "5678", ref install));
             Assert.False(install);
-            Assert.Null(helper.FindItem(SetupHelper.Section.Drivers, "drv9999", ref install));
+            Assert.Null(helper.FindItem(SetupHelper.Section.Drivers, "9999", ref install));
 
             Assert.NotNull(helper.GetItemValue(SetupHelper.Section.Language, "de", "Path"));
             Assert.Null(helper.GetItemValue(SetupHelper.Section.Language, "fr", "Path"));

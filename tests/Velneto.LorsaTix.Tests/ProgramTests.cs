@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Resources;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Velneto.LorsaTix.SetupWizard;
+using Velneto.LorsaTix.Wizard;
+using Xunit;
+
+namespace Velneto.LorsaTix.Tests
+{
+    /// <summary>
+    /// set_up_wizard.exe run as a user would, on media folders that the tests make, and its window.
+    /// </summary>
+    public class ProgramTests
+    {
+        private const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\kadrvlet ";
+
+        private class HelperForm : MainForm
+        {
+            public HelperForm() : base(false) { }
+            public WizardData.WizardError.Codes Code(WizardData.WizardError.Codes code, bool force = false, bool noErrorIfReboot = false, bool reset = false)
+            {
+                return InstallHelperWizardErrorCode(code, "step", force, noErrorIfReboot, reset);
+            }
+            public WizardData.WizardError.Codes Stored { get { return InstallHelperWizardErrorCodeGet(); } }
+            public WizardData.WizardError Error { get { return InstallHelperWizardErrorGet(); } }
+            public void Copy(string source, string dest) { InstallHelperInitNoInstallLog(); InstallHelperCopyFile(source, dest, null, false); }
+        }
+
+        public ProgramTests()
+        {
+            Media.Init();
+            WizardData.Init(new ResourceManager("Velneto.LorsaTix.SetupWizard.Resources.Strings", typeof(MainForm).Assembly));
+        }
+
+        /// <summary>
+        /// A media folder with the program's build in setup\, its setupwizard.xml under the title
+        /// and setup.txt naming the driver script of model 1234.
+        /// </summary>
+        public static string NewMedia(string title, string driverCommands, string type = "0", string extra = "")
+        {
+            string root = Media.NewFolder("exe");
+            string setup = Path.Combine(root, "setup");
+            Directory.CreateDirectory(Path.Combine(setup, "unwizard", "net48"));
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                if (file.EndsWith(".exe") || file.EndsWith(".dll"))
+                    File.Copy(file, Path.Combine(setup, Path.GetFileName(file)));
+            }
+            File.WriteAllText(Path.Combine(setup, "unwizard", "net48", "README.txt"), "placeholder");
+            File.WriteAllText(Path.Combine(setup, "setupwizard.xml"), Media.Xml.Replace("Test Scanner", title).Replace("type=\"0\"", "type=\"" + type + "\"")
+                .Replace("<install><removesection><id>Documentation</id><id>NoSuchPage</id></removesection></install>", extra));
+            Media.Script(Path.Combine(root, "driver.sh"), driverCommands);
+            File.WriteAllText(Path.Combine(root, "setup.txt"), "drivers 1234 driver.sh\ndrvletinstallers X driver.sh\ndrvletconfigs X cfgmgr.sh\n");
+            return root;
+        }
+
+        /// <summary>
+        /// The exe's exit code, as the signed byte that the system keeps of it.
+        /// </summary>
+        public static int Run(string exe, string arguments, out string output)
+        {
+            string root = Path.GetDirectoryName(Path.GetDirectoryName(exe));
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["ProgramFiles"] = Path.Combine(root, "pf");
+            start.EnvironmentVariables["Programs"] = Path.Combine(root, "programs");
+            using (Process process = Process.Start(start))
+            {
+                output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (sbyte)process.ExitCode;
+            }
+        }
+
+        [Fact]
+        public void SilentInstallRunsEndToEnd()
+        {
+            string root = NewMedia("Silent Scanner", "touch \"$(dirname \"$0\")/driver-ran\"");
+            string output;
+            try
+            {
+                Assert.Equal(0, Run(Path.Combine(root, "setup", "set_up_wizard.exe"), "-s", out output));
+                string installed = Path.Combine(root, "pf", "Velneto", "LorsaTix");
+                Assert.True(File.Exists(Path.Combine(installed, "set_up_wizard.exe")));
+                Assert.True(File.Exists(Path.Combine(installed, "unwizard", "net48", "README.txt")));
+                Assert.True(File.Exists(Path.Combine(root, "driver-ran")));
+                Assert.Contains("RESTART -  (S means yes)", File.ReadAllText(Path.Combine(installed, "install.log")));
+                Assert.Equal(new List<string> { "Initial", "SoftwareEula", "Software" },
+                    WizardXml.ReadValues(Path.Combine(installed, "setupwizard.xml"), "removesection", "install", false, "id"));
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(UninstallKey + "Silent Scanner"))
+                    Assert.Contains(Path.Combine(installed, "install.log"), (string)key.GetValue("UninstallString"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + "Silent Scanner", false);
+            }
+        }
+
+        [Fact]
+        public void SilentInstallWhoseDriverAsksForARebootSaysReboot()
+        {
+            string root = NewMedia("Reboot Scanner", "exit 78");
+            string output;
+            try
+            {
+                int exitCode = Run(Path.Combine(root, "setup", "set_up_wizard.exe"), "-s", out output);
+                Assert.True(WizardData.WizardError.IsReboot((WizardData.WizardError.Codes)exitCode));
+                Assert.Contains("RESTART - S", File.ReadAllText(Path.Combine(root, "pf", "Velneto", "LorsaTix", "install.log")));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + "Reboot Scanner", false);
+            }
+        }
+
+        [Fact]
+        public void UnknownOptionOrTwoActionsGiveUsage()
+        {
+            string output;
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "set_up_wizard.exe");
+            Assert.Equal(-4, Run(exe, "-bogus", out output));
+            Assert.Contains("Usage: set_up_wizard", output);
+            Assert.Equal(-4, Run(exe, "-hi -hu", out output));
+        }
+
+        [Fact]
+        public void ServerInstallHasNoHardwarePage()
+        {
+            List<WizardData.WizardSection> removed = WizardData.RemovedSections;
+            WizardData.RemovedSections = new List<WizardData.WizardSection>();
+            try
+            {
+                using (MainForm form = new MainForm(true))
+                    Assert.NotEmpty(form.Controls.Find("step_Hardware", true));
+                WizardData.ForceServerInstall = true;
+                using (MainForm form = new MainForm(true))
+                {
+                    Assert.Empty(form.Controls.Find("step_Hardware", true));
+                    Assert.NotEmpty(form.Controls.Find("step_Software", true));
+                }
+            }
+            finally
+            {
+                WizardData.ForceServerInstall = false;
+                WizardData.RemovedSections = removed;
+            }
+        }
+
+        [Fact]
+        public void WizardWalksFromInitialToCompleted()
+        {
+            List<WizardData.WizardSection> removed = WizardData.RemovedSections;
+            WizardData.RemovedSections = new List<WizardData.WizardSection>();
+            WizardData.ErrorCode = WizardData.WizardError.Codes.NoError;
+            WizardData.Silent = true; // an install error closes the form instead of waiting in a message box
+            string programFiles = Media.NewFolder("pf");
+            Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
+            try
+            {
+                using (MainForm form = new MainForm(true))
+                {
+                    form.Show();
+                    Button next = (Button)form.Controls.Find("next", true)[0];
+                    next.PerformClick();
+                    Assert.False(next.Enabled);
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.Controls.Find("accept", true)[0], new object[] { EventArgs.Empty });
+                    Assert.True(next.Enabled);
+                    next.PerformClick();
+                    next.PerformClick();
+
+                    string installed = Path.Combine(programFiles, "Velneto", "LorsaTix");
+                    Assert.True(File.Exists(Path.Combine(installed, "install.log")));
+                    Assert.NotEmpty(form.Controls.Find("models", true));
+                    form.Controls.Find("serial", true)[0].Text = "SN42";
+                    next.PerformClick();
+                    Assert.Equal("SN42", WizardData.SettingSerialNumber);
+                    Assert.Contains("Hardware", WizardXml.ReadValues(Path.Combine(installed, "setupwizard.xml"), "removesection", "install", false, "id"));
+                    next.PerformClick();
+                    Assert.Equal("Finished", ((WizardListPanelStep)form.Controls.Find("step_Completed", true)[0]).Text);
+                    Assert.Equal(CheckState.Indeterminate, ((WizardListPanelStep)form.Controls.Find("step_Completed", true)[0]).CheckState);
+                    next.PerformClick();
+                    Assert.False(form.Visible);
+                }
+                Assert.Equal(WizardData.WizardError.Codes.NoError, WizardData.ErrorCode);
+            }
+            finally
+            {
+                WizardData.Silent = false;
+                WizardData.RemovedSections = removed;
+                Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + "Test Scanner", false);
+            }
+        }
+
+        [Fact]
+        public void InstallErrorCodeOnlyGrowsAndKeepsTheFirstError()
+        {
+            using (HelperForm form = new HelperForm())
+            {
+                form.Code(WizardData.WizardError.Codes.NoError, reset: true);
+                Assert.Equal(WizardData.WizardError.Codes.NoError, form.Code(WizardData.WizardError.Codes.Reboot, noErrorIfReboot: true));
+                Assert.Equal(WizardData.WizardError.Codes.Reboot, form.Error.Code);
+                Assert.Equal(WizardData.WizardError.Codes.RebootAndReInstall, form.Code(WizardData.WizardError.Codes.Reboot, force: true));
+                form.Code(WizardData.WizardError.Codes.Reboot);
+                Assert.Equal(WizardData.WizardError.Codes.RebootAndReInstall, form.Stored);
+                Assert.Equal(WizardData.WizardError.Codes.MissingFile, form.Code(WizardData.WizardError.Codes.MissingFile));
+                Assert.Equal(WizardData.WizardError.Codes.Unexpected, form.Code(WizardData.WizardError.Codes.Unexpected));
+                Assert.Equal(WizardData.WizardError.Codes.MissingFile, form.Error.Code);
+                Assert.Contains("step", form.Error.Text);
+                form.Code(WizardData.WizardError.Codes.NoError, reset: true);
+                Assert.Null(form.Error);
+            }
+        }
+
+        [Fact]
+        public void CopyFileSkipsAnOlderFileAndALowerVersion()
+        {
+            string folder = Media.NewFolder("copy");
+            string source = Path.Combine(folder, "source"), dest = Path.Combine(folder, "dest");
+            File.WriteAllText(source, "new");
+            File.WriteAllText(dest, "old");
+            using (HelperForm form = new HelperForm())
+            {
+                File.SetLastWriteTimeUtc(source, DateTime.UtcNow.AddDays(-1));
+                form.Copy(source, dest);
+                Assert.Equal("old", File.ReadAllText(dest));
+
+                File.SetLastWriteTimeUtc(source, DateTime.UtcNow.AddDays(1));
+                form.Copy(source, dest);
+                Assert.Equal("new", File.ReadAllText(dest));
+
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xunit.core.dll"), dest, true);
+                form.Copy(source, dest);
+                Assert.NotEqual("new", File.ReadAllText(dest));
+            }
+        }
+    }
+}
