@@ -62,9 +62,8 @@ namespace Velneto.LorsaTix.Tests
         /// <summary>
         /// The exe's exit code, as the signed byte that the system keeps of it.
         /// </summary>
-        public static int Run(string exe, string arguments, out string output)
+        public static int Run(string root, string exe, string arguments, out string output)
         {
-            string root = Path.GetDirectoryName(Path.GetDirectoryName(exe));
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables["ProgramFiles"] = Path.Combine(root, "pf");
             start.EnvironmentVariables["Programs"] = Path.Combine(root, "programs");
@@ -83,7 +82,7 @@ namespace Velneto.LorsaTix.Tests
             string output;
             try
             {
-                Assert.Equal(0, Run(Path.Combine(root, "setup", "set_up_wizard.exe"), "-s", out output));
+                Assert.Equal(0, Run(root, Path.Combine(root, "setup", "set_up_wizard.exe"), "-s", out output));
                 string installed = Path.Combine(root, "pf", "Velneto", "LorsaTix");
                 Assert.True(File.Exists(Path.Combine(installed, "set_up_wizard.exe")));
                 Assert.True(File.Exists(Path.Combine(installed, "unwizard", "net48", "README.txt")));
@@ -107,7 +106,7 @@ namespace Velneto.LorsaTix.Tests
             string output;
             try
             {
-                int exitCode = Run(Path.Combine(root, "setup", "set_up_wizard.exe"), "-s", out output);
+                int exitCode = Run(root, Path.Combine(root, "setup", "set_up_wizard.exe"), "-s", out output);
                 Assert.True(WizardData.WizardError.IsReboot((WizardData.WizardError.Codes)exitCode));
                 Assert.Contains("RESTART - S", File.ReadAllText(Path.Combine(root, "pf", "Velneto", "LorsaTix", "install.log")));
             }
@@ -121,10 +120,30 @@ namespace Velneto.LorsaTix.Tests
         public void UnknownOptionOrTwoActionsGiveUsage()
         {
             string output;
+            string root = Media.Root;
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "set_up_wizard.exe");
-            Assert.Equal(-4, Run(exe, "-bogus", out output));
+            Assert.Equal(-4, Run(root, exe, "-bogus", out output));
             Assert.Contains("Usage: set_up_wizard", output);
-            Assert.Equal(-4, Run(exe, "-hi -hu", out output));
+            Assert.Equal(-4, Run(root, exe, "-hi -hu", out output));
+        }
+
+        [Fact]
+        public void HardwareOnlyInstallIsNeededUntilUninstalled()
+        {
+            string root = NewMedia("Hardware Scanner", "exit 0");
+            string source = Path.Combine(root, "setup");
+            string output;
+            Assert.Equal(-2, Run(root, Path.Combine(source, "set_up_wizard.exe"), "-hi -pf \"Velneto\\hw\"", out output));
+
+            Assert.Equal(0, Run(root, Path.Combine(source, "set_up_wizard.exe"), "-hi -pf \"Velneto\\hw\" -src \"" + source + "\" -pg \"Velneto\\i1234\"", out output));
+            string installed = Path.Combine(root, "pf", "Velneto", "hw");
+            string entry = Path.Combine(root, "programs", "Velneto", "i1234", "Setup and Connect Scanner.url");
+            Assert.Contains(new Uri(Path.Combine(installed, "set_up_wizard.exe")).AbsoluteUri, File.ReadAllText(entry));
+            Assert.Equal(88, Run(root, Path.Combine(installed, "set_up_wizard.exe"), "-hn", out output));
+
+            Assert.Equal(0, Run(root, Path.Combine(installed, "set_up_wizard.exe"), "-hu -pg \"Velneto\\i1234\" -del", out output));
+            Assert.False(Directory.Exists(Path.GetDirectoryName(entry)));
+            Assert.Equal(new[] { Path.Combine(installed, "set_up_wizard.exe") }, Directory.GetFileSystemEntries(installed));
         }
 
         [Fact]
