@@ -146,7 +146,18 @@ namespace Velneto.LorsaTix.SetupWizard
                 }
             }
 
-            InstallHelperUninstaller(OsFile.PathAppend(installPath, "set_up_wizard.exe"));
+            string displayIcon = OsFile.PathAppend(installPath, "set_up_wizard.exe");
+            if (WizardData.Type == WizardData.InstallType.GenericApp)
+            {
+                InstallHelperProgramEntry(WizardData.AppPrgGrp, WizardData.AppPrgLnk, OsFile.PathAppend(installPath, WizardData.AppPrgLnkTo));
+                displayIcon = OsFile.PathAppend(installPath, WizardData.AppPrgFile);
+            }
+            else if (WizardData.Type == WizardData.InstallType.Drvlet)
+            {
+                InstallDrvlet();
+            }
+
+            InstallHelperUninstaller(displayIcon);
 
             foreach (WizardData.WizardSection section in new[] { WizardData.WizardSection.Initial, WizardData.WizardSection.SoftwareEula, WizardData.WizardSection.Software })
             {
@@ -158,6 +169,38 @@ namespace Velneto.LorsaTix.SetupWizard
 
             InstallHelperEnd();
             return InstallHelperWizardErrorGet();
+        }
+
+        /// <summary>
+        /// Runs the drvlet's installer, then starts its configuration manager (unless
+        /// -nostartcfgmgr), each with the arguments given for it on the command line.
+        /// </summary>
+        private void InstallDrvlet()
+        {
+            bool install = false;
+            int exitCode;
+            string installer = this._setupHelper.FindItem(SetupHelper.Section.DrvletInsts, WizardData.DrvletName, ref install);
+            if (installer != null && install)
+                InstallHelperRunExe(installer, CommandLineArguments("Drvlet" + WizardData.DrvletName), "install drvlet " + WizardData.DrvletName, false, true, out exitCode);
+
+            string configManager = this._setupHelper.FindItem(SetupHelper.Section.DrvletCfgs, WizardData.DrvletName);
+            if (Program._skipStartCfgMgr || configManager == null)
+                return;
+            try
+            {
+                InstallHelperLogPath("Start: {0}", configManager);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(configManager, CommandLineArguments("CfgMgr" + WizardData.DrvletName)) { UseShellExecute = false }).Dispose();
+            }
+            catch (Exception ex)
+            {
+                InstallHelperLogError("unable to start: {0} {1}", configManager, ex.Message);
+            }
+        }
+
+        private static string CommandLineArguments(string name)
+        {
+            int index = Program._cmdLineDrvletName.FindIndex(given => String.Equals(given, name, StringComparison.OrdinalIgnoreCase));
+            return index < 0 ? "" : Program._cmdLineDrvletArgs[index];
         }
 
         /// <summary>

@@ -117,6 +117,54 @@ namespace Velneto.LorsaTix.Tests
         }
 
         [Fact]
+        public void GenericAppInstallCreatesItsProgramGroupEntry()
+        {
+            string root = NewMedia("Generic Scanner", "exit 0", "1",
+                "<genapp><prgfile>app.exe</prgfile><prggrp>Velneto\\Generic</prggrp><prglnk>Generic App</prglnk><prglnkto>app.exe</prglnkto></genapp>");
+            string output;
+            try
+            {
+                Assert.Equal(0, Run(root, Path.Combine(root, "setup", "set_up_wizard.exe"), "-s", out output));
+                string app = Path.Combine(root, "pf", "Velneto", "LorsaTix", "app.exe");
+                Assert.Contains(new Uri(app).AbsoluteUri, File.ReadAllText(Path.Combine(root, "programs", "Velneto", "Generic", "Generic App.url")));
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(UninstallKey + "Generic Scanner"))
+                    Assert.Equal(app, key.GetValue("DisplayIcon"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + "Generic Scanner", false);
+            }
+        }
+
+        [Fact]
+        public void DrvletInstallPassesTheCommandLineArguments()
+        {
+            string output;
+            foreach (bool skip in new[] { false, true })
+            {
+                string root = NewMedia("Drvlet Scanner", "echo \"$@\" > \"$(dirname \"$0\")/installer-args\"", "2", "<drvlet><name>X</name></drvlet>");
+                Media.Script(Path.Combine(root, "cfgmgr.sh"), "echo \"$@\" > \"$(dirname \"$0\")/cfgmgr-args\"");
+                string arguments = "-s -DrvletX a b -DrvletEnd -cfgmgrx64 " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("c \\\"d\\\"")) + (skip ? " -nostartcfgmgr" : "");
+                try
+                {
+                    Assert.Equal(0, Run(root, Path.Combine(root, "setup", "set_up_wizard.exe"), arguments, out output));
+                    Assert.Equal("a b\n", File.ReadAllText(Path.Combine(root, "installer-args")));
+                    string cfgmgrArgs = Path.Combine(root, "cfgmgr-args");
+                    for (int wait = 0; wait < 20 && !File.Exists(cfgmgrArgs); wait++)
+                        System.Threading.Thread.Sleep(100);
+                    if (skip)
+                        Assert.False(File.Exists(cfgmgrArgs));
+                    else
+                        Assert.Equal("c \"d\"\n", File.ReadAllText(cfgmgrArgs));
+                }
+                finally
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + "Drvlet Scanner", false);
+                }
+            }
+        }
+
+        [Fact]
         public void UnknownOptionOrTwoActionsGiveUsage()
         {
             string output;
