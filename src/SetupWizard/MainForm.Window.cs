@@ -392,7 +392,7 @@ namespace Velneto.LorsaTix.SetupWizard
                         images.Add(Image.FromFile(file));
                         continue;
                     }
-                    Bitmap bitmap = new Bitmap(240, 32);
+                    Bitmap bitmap = new Bitmap(240, 18);
                     new WizardDrawText { Text = WizardData.ModelNameByIndex(model), Alignment = ContentAlignment.MiddleLeft }.Draw(bitmap, null, true);
                     images.Add(bitmap);
                 }

@@ -241,7 +241,7 @@ namespace Velneto.LorsaTix.Tests
 
                     string installed = Path.Combine(programFiles, "Velneto", "LorsaTix");
                     Assert.True(File.Exists(Path.Combine(installed, "install.log")));
-                    Assert.NotEmpty(form.Controls.Find("models", true));
+                    Assert.False(((WizardListPanelRadioButton)form.Controls.Find("Hardware_PairingId", true)[0]).Enabled);
                     form.Controls.Find("serial", true)[0].Text = "SN42";
                     next.PerformClick();
                     Assert.Equal("SN42", WizardData.SettingSerialNumber);
