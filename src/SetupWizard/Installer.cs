@@ -50,11 +50,7 @@ namespace Velneto.LorsaTix.SetupWizard
             }
 
             WizardData.RemovedSections.Remove(WizardData.WizardSection.Hardware);
-            foreach (WizardData.WizardSection section in new[] { WizardData.WizardSection.Initial, WizardData.WizardSection.SoftwareEula, WizardData.WizardSection.Software })
-            {
-                if (!WizardData.RemovedSections.Contains(section))
-                    WizardData.RemovedSections.Add(section);
-            }
+            InstallHelperRemoveSoftwareSections();
             if (!WizardData.InstallWriteData(OsFile.PathAppend(folder, Program._xmlFilename + ".xml")))
                 return false;
 

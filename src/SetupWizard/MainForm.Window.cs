@@ -159,16 +159,24 @@ namespace Velneto.LorsaTix.SetupWizard
 
             InstallHelperUninstaller(displayIcon);
 
-            foreach (WizardData.WizardSection section in new[] { WizardData.WizardSection.Initial, WizardData.WizardSection.SoftwareEula, WizardData.WizardSection.Software })
-            {
-                if (!WizardData.RemovedSections.Contains(section))
-                    WizardData.RemovedSections.Add(section);
-            }
+            InstallHelperRemoveSoftwareSections();
             this._installedXml = OsFile.PathAppend(installPath, Program._xmlFilename + ".xml");
             WizardData.InstallWriteData(this._installedXml);
 
             InstallHelperEnd();
             return InstallHelperWizardErrorGet();
+        }
+
+        /// <summary>
+        /// The steps up to the software install are done: an installed copy starts at the hardware.
+        /// </summary>
+        protected static void InstallHelperRemoveSoftwareSections()
+        {
+            foreach (WizardData.WizardSection section in new[] { WizardData.WizardSection.Initial, WizardData.WizardSection.SoftwareEula, WizardData.WizardSection.Software })
+            {
+                if (!WizardData.RemovedSections.Contains(section))
+                    WizardData.RemovedSections.Add(section);
+            }
         }
 
         /// <summary>
