@@ -219,19 +219,20 @@ namespace Velneto.LorsaTix.SetupWizard
             while (true)
             {
                 WizardData.WizardError error = Install();
-                if (error != null)
-                    WizardData.SetError(error);
-                if (error == null || WizardData.WizardError.IsReboot(error.Code))
+                if (error == null)
                     return true;
-                if (WizardData.Silent)
-                    return false;
 
-                MessageBoxButtons buttons = error.IsRetryCancel ? MessageBoxButtons.RetryCancel
-                    : error.IsAbortRetryIgnore ? MessageBoxButtons.AbortRetryIgnore : MessageBoxButtons.OK;
-                DialogResult result = MessageBox.Show(this, error.Text, Text, buttons, MessageBoxIcon.Error);
-                if (result != DialogResult.Retry)
-                    return result == DialogResult.Ignore;
-                WizardData.ErrorCode = WizardData.WizardError.Codes.NoError;
+                DialogResult result = DialogResult.Abort;
+                if (!WizardData.Silent && !WizardData.WizardError.IsReboot(error.Code))
+                {
+                    MessageBoxButtons buttons = error.IsRetryCancel ? MessageBoxButtons.RetryCancel
+                        : error.IsAbortRetryIgnore ? MessageBoxButtons.AbortRetryIgnore : MessageBoxButtons.OK;
+                    result = MessageBox.Show(this, error.Text, Text, buttons, MessageBoxIcon.Error);
+                    if (result == DialogResult.Retry)
+                        continue;
+                }
+                WizardData.SetError(error);
+                return WizardData.WizardError.IsReboot(error.Code) || result == DialogResult.Ignore;
             }
         }
 
