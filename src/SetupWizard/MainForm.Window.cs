@@ -20,6 +20,15 @@ namespace Velneto.LorsaTix.SetupWizard
             Hardware
         }
 
+        /// <summary>
+        /// The sections that have a page, in their order; the others hold nothing that the wizard
+        /// shows.
+        /// </summary>
+        private static readonly WizardData.WizardSection[] _pageSections =
+        {
+            WizardData.WizardSection.Initial, WizardData.WizardSection.SoftwareEula, WizardData.WizardSection.Software,
+            WizardData.WizardSection.Hardware, WizardData.WizardSection.Applications, WizardData.WizardSection.Completed
+        };
         private readonly List<WizardData.WizardSection> _pages = new List<WizardData.WizardSection>();
         private readonly List<WizardListPanelStep> _steps = new List<WizardListPanelStep>();
         private int _current = 0;
@@ -53,9 +62,9 @@ namespace Velneto.LorsaTix.SetupWizard
             this._cancel = NewButton("cancel", "ButtonCancel", page.Width - 84, page.Height, (sender, e) => Cancel());
             Controls.AddRange(new Control[] { sections, this._heading, this._page, divider, this._back, this._next, this._cancel });
 
-            foreach (WizardData.WizardSection section in Enum.GetValues(typeof(WizardData.WizardSection)))
+            foreach (WizardData.WizardSection section in _pageSections)
             {
-                if (WizardData.RemovedSections.Contains(section) || WizardData.GetStringApp("Page_" + section) == null)
+                if (WizardData.RemovedSections.Contains(section))
                     continue;
                 if (section == WizardData.WizardSection.Hardware && !SetupNeededForSection(InstallSection.Hardware))
                     continue;
