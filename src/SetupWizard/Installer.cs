@@ -62,10 +62,11 @@ namespace Velneto.LorsaTix.SetupWizard
         {
             if (!String.IsNullOrEmpty(Program._pathProgramGroup))
             {
-                string group = OsFile.PathAppend(OsCfg.GetFolderPath(Environment.SpecialFolder.Programs), Program._pathProgramGroup);
+                string entry = InstallHelperProgramEntryPath(Program._pathProgramGroup, _entryName);
+                string group = OsFile.PathBase(entry, true);
                 try
                 {
-                    File.Delete(OsFile.PathAppend(group, _entryName + ".url"));
+                    File.Delete(entry);
                     if (Directory.Exists(group) && Directory.GetFileSystemEntries(group).Length == 0)
                         Directory.Delete(group);
                 }

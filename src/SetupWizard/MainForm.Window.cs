@@ -268,15 +268,19 @@ namespace Velneto.LorsaTix.SetupWizard
         /// </summary>
         protected bool InstallHelperProgramEntry(string group, string name, string target)
         {
-            string folder = OsFile.PathAppend(OsCfg.GetFolderPath(Environment.SpecialFolder.Programs), group);
-            string entry = OsFile.PathAppend(folder, name + ".url");
-            if (!OsFile.CreateDirectory(folder) || !OsFile.Create(entry, true, false, 5)
+            string entry = InstallHelperProgramEntryPath(group, name);
+            if (!OsFile.CreateDirectory(OsFile.PathBase(entry, true)) || !OsFile.Create(entry, true, false, 5)
                 || !OsFile.WriteAppend(entry, "[InternetShortcut]\r\nURL=" + new Uri(target).AbsoluteUri + "\r\n", null, false, false, 5))
             {
                 InstallHelperLogError("unable to create program group entry: {0}", entry);
                 return false;
             }
             return InstallHelperLogPath("Shortcut: {0}", entry) == WizardData.WizardError.Codes.NoError;
+        }
+
+        protected static string InstallHelperProgramEntryPath(string group, string name)
+        {
+            return OsFile.PathAppend(OsFile.PathAppend(OsCfg.GetFolderPath(Environment.SpecialFolder.Programs), group), name + ".url");
         }
 
         private Button NewButton(string name, string text, int left, int top, EventHandler click)

@@ -151,9 +151,10 @@ namespace Velneto.LorsaTix.OS
         /// </summary>
         public static bool IsDirectorySpecial(string path)
         {
-            string full = Path.GetFullPath(PathSet(path)).TrimEnd(Path.DirectorySeparatorChar);
-            if (Path.GetDirectoryName(Path.GetFullPath(PathSet(path))) == null)
+            string full = Path.GetFullPath(PathSet(path));
+            if (Path.GetDirectoryName(full) == null)
                 return true;
+            full = full.TrimEnd(Path.DirectorySeparatorChar);
             foreach (Environment.SpecialFolder folder in Enum.GetValues(typeof(Environment.SpecialFolder)))
             {
                 string special = OsCfg.GetFolderPath(folder);
