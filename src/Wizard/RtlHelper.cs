@@ -16,14 +16,16 @@ namespace Velneto.LorsaTix.Wizard
         }
 
         /// <summary>
-        /// Moves each control to the mirrored place in its parent, and its children too where
-        /// recursive.
+        /// Moves each control to the mirrored place in its parent (one docked left or right to the
+        /// other side), and its children too where recursive.
         /// </summary>
         public static void FlipControls(Control.ControlCollection controls, bool recursive)
         {
             foreach (Control control in controls)
             {
-                if (control.Parent != null)
+                if (control.Dock == DockStyle.Left || control.Dock == DockStyle.Right)
+                    control.Dock = control.Dock == DockStyle.Left ? DockStyle.Right : DockStyle.Left;
+                else if (control.Parent != null)
                     control.Left = control.Parent.ClientSize.Width - control.Right;
                 if (recursive)
                     FlipControls(control.Controls, true);

@@ -447,7 +447,7 @@ namespace Velneto.LorsaTix.Wizard
         private void control_SizeChanged(object sender, EventArgs e)
         {
             // Re-fits both text columns to the new width so wrapping follows the panel size.
-            int widthText = this.Width - NonTextWidth();
+            int widthText = this.Width - Padding.Horizontal - NonTextWidth();
             if (ColumnStyles[1] != null)
                 ColumnStyles[1].Width = widthText;
             if (this._buttonText != null)

@@ -218,6 +218,30 @@ namespace Velneto.LorsaTix.Tests
         }
 
         [Fact]
+        public void RightToLeftWindowHasTheStepsAtTheRightAndWholeStepNames()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentUICulture;
+            System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("he-IL");
+            try
+            {
+                using (MainForm form = new MainForm(true))
+                {
+                    form.Show();
+                    Control step = form.Controls.Find("step_Software", true)[0];
+                    Control text = step.Controls.Find("step_Software_text", false)[0];
+                    Control sections = step.Parent;
+                    foreach (string name in new[] { "back", "next", "cancel" })
+                        Assert.True(form.Controls.Find(name, true)[0].Right <= sections.Left, name);
+                    Assert.True(step.Left >= 0 && step.Right <= sections.Width && text.Left >= 0 && text.Right <= step.Width);
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
         public void WizardWalksFromInitialToCompleted()
         {
             List<WizardData.WizardSection> removed = WizardData.RemovedSections;
