@@ -194,10 +194,10 @@ namespace Velneto.LorsaTix.SetupWizard
                 {
                     int version = OsFile.CompareVersion(source, dest);
 
-                    // The timestamp test runs before the version test. A source older than the
-                    // destination is therefore skipped even if its version is higher. A file is
-                    // copied only when it is neither older nor of lower version.
-                    if (dt < 0)
+                    // A source of higher version is copied even when it is older than the
+                    // destination. Otherwise a file is copied only when it is neither older nor
+                    // of lower version.
+                    if (dt < 0 && version <= 0)
                     {
                         OsLog.WriteDebugMessage("do not copy <" + source + "> is older than <" + dest + ">");
                         return InstallHelperWizardErrorCode(WizardData.WizardError.Codes.NoError, msg, forceReInstallForReboot, returnNoErrorIfReboot, false);

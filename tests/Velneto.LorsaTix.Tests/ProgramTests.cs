@@ -307,7 +307,7 @@ namespace Velneto.LorsaTix.Tests
         }
 
         [Fact]
-        public void CopyFileSkipsAnOlderFileAndALowerVersion()
+        public void CopyFileSkipsAnOlderFileUnlessOfHigherVersionAndALowerVersion()
         {
             string folder = Media.NewFolder("copy");
             string source = Path.Combine(folder, "source"), dest = Path.Combine(folder, "dest");
@@ -326,6 +326,12 @@ namespace Velneto.LorsaTix.Tests
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xunit.core.dll"), dest, true);
                 form.Copy(source, dest);
                 Assert.NotEqual("new", File.ReadAllText(dest));
+
+                File.Copy(dest, source, true);
+                File.WriteAllText(dest, "old");
+                File.SetLastWriteTimeUtc(source, DateTime.UtcNow.AddDays(-1));
+                form.Copy(source, dest);
+                Assert.NotEqual("old", File.ReadAllText(dest));
             }
         }
     }
