@@ -107,6 +107,7 @@ namespace Velneto.LorsaTix.Wizard
                         e.Graphics.DrawString(KdsNoSelectionText, Parent.Font,
                             SystemBrushes.GrayText, e.Bounds,
                             oStrFmt);
+                        oStrFmt.Dispose();
                     }
                 }
                 return;
@@ -166,10 +167,11 @@ namespace Velneto.LorsaTix.Wizard
         /// </summary>
         private void SetImages()
         {
-            // Items are cleared before the null check, so assigning null leaves an empty dropdown.
+            // Items are cleared before the null check, so assigning null or an empty list leaves
+            // an empty dropdown.
             Items.Clear();
 
-            if (null == m_listImages)
+            if ((null == m_listImages) || (m_listImages.Count == 0))
             {
                 return;
             }

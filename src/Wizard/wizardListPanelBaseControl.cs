@@ -369,10 +369,15 @@ namespace Velneto.LorsaTix.Wizard
 
         protected override void OnClick(EventArgs e)
         {
-            // Uses the hidden Enabled flag, so a disabled entry ignores clicks.
+            // Uses the hidden Enabled flag, so a disabled entry ignores clicks. A two-state entry
+            // goes through Checked, so its state and graphic follow; a three-state entry shows the
+            // state that its owner sets, and only its flag flips.
             if (Enabled == false)
                 return;
-            this._checked = !this._checked;
+            if (_threeState == false)
+                this.Checked = !this._checked;
+            else
+                this._checked = !this._checked;
             base.OnClick(e);
         }
 

@@ -23,10 +23,16 @@ namespace Velneto.LorsaTix.Tests
         public void CheckBoxTogglesOnClickUnlessDisabled()
         {
             ClickableCheckBox box = new ClickableCheckBox();
+            PictureBox graphic = (PictureBox)box.Controls[0];
+            Image notChecked = graphic.Image;
             box.Click();
             Assert.True(box.Checked);
+            Assert.Equal(CheckState.Checked, box.CheckState);
+            Assert.NotSame(notChecked, graphic.Image);
             box.Click();
             Assert.False(box.Checked);
+            Assert.Equal(CheckState.Unchecked, box.CheckState);
+            Assert.Same(notChecked, graphic.Image);
             box.Enabled = false;
             box.Click();
             Assert.False(box.Checked);
@@ -56,6 +62,8 @@ namespace Velneto.LorsaTix.Tests
             Assert.Equal(3, list.Items.Count);
             Assert.Equal(34, list.ItemHeight);
             Assert.Equal(68 + SystemInformation.BorderSize.Height * 2, list.DropDownHeight);
+            list.KdsImages = new List<Image>();
+            Assert.Empty(list.Items);
         }
 
         [Fact]
