@@ -251,6 +251,7 @@ namespace Velneto.LorsaTix.Wizard
                         OsLog.WriteMessage("   exception removing the input file " + e.Message);
                     }
 
+                    helper.Dispose();
                     return new WizardData.WizardError(WizardData.WizardError.Codes.MissingFile, WizardData.GetStringApp("Error_InstallFile"), "results");
                 }
             }
@@ -268,11 +269,13 @@ namespace Velneto.LorsaTix.Wizard
                     OsLog.WriteMessage("   exception removing the input file " + e.Message);
                 }
 
+                helper.Dispose();
                 return new WizardData.WizardError(WizardData.WizardError.Codes.MissingFile, WizardData.GetStringApp("Error_InstallFile"), "results");
             }
 
             // wait for the application to end before we check out anything
             helper.WaitForExit();
+            helper.Dispose();
 
             // remove the 'in' file
             try

@@ -64,9 +64,9 @@ namespace Velneto.LorsaTix.Wizard
         // this builds the text to display
         Text = string.Format(format, IniError1, IniError2, IniError3,
           WizardData.GetStringApp("ButtonAbort").Replace("&", ""),
-          WizardData.GetStringApp("ButtonRetry").Replace(" & ", ""),
-          WizardData.GetStringApp("ButtonIgnore").Replace(" & ", ""),
-          WizardData.GetStringApp("ButtonCancel").Replace(" & ", ""));
+          WizardData.GetStringApp("ButtonRetry").Replace("&", ""),
+          WizardData.GetStringApp("ButtonIgnore").Replace("&", ""),
+          WizardData.GetStringApp("ButtonCancel").Replace("&", ""));
 
         // set the code
         Code = code;

@@ -9,7 +9,7 @@ namespace Velneto.LorsaTix.Wizard
         : Label
     {
         private WizardData.ControlItem _controlItem;
-        private Padding _paddingOrig = Padding.Empty;
+        private Padding? _paddingOrig = null;
 
         //
         // ---------------------------------------------------------------------
@@ -34,22 +34,22 @@ namespace Velneto.LorsaTix.Wizard
             {
                 if (value == false)
                 {
-                    if (this._paddingOrig != Padding.Empty)
+                    if (this._paddingOrig != null)
                     {
-                        Padding = this._paddingOrig;
-                        this._paddingOrig = Padding.Empty;
+                        Padding = this._paddingOrig.Value;
+                        this._paddingOrig = null;
                     }
                 }
                 else
                 {
                     // The original is saved only once, so setting true more than once does not
                     // overwrite it with the widened padding.
-                    if (this._paddingOrig == Padding.Empty)
+                    if (this._paddingOrig == null)
                         this._paddingOrig = Padding;
-                    Padding = new Padding(this._paddingOrig.Left,
-                                          this._paddingOrig.Top,
+                    Padding = new Padding(this._paddingOrig.Value.Left,
+                                          this._paddingOrig.Value.Top,
                                           SystemInformation.VerticalScrollBarWidth - 2,
-                                          this._paddingOrig.Bottom);
+                                          this._paddingOrig.Value.Bottom);
                 }
             }
         }

@@ -89,8 +89,9 @@ namespace Velneto.LorsaTix.Wizard
             ForeColor = WizardData.GetForeColor(ControlItem);
             BackColor = WizardData.GetBackColor(ControlItem);
             LinkBehavior = LinkBehavior.AlwaysUnderline;
-            // The handler is added on each control creation, so a control whose handle is created
-            // again gets a second subscription.
+            // Control creation can run again when the handle is created again, so the handler is
+            // taken off before it is added, and a click launches the link once.
+            LinkClicked -= wizard_LinkClicked;
             LinkClicked += wizard_LinkClicked;
             LinkColor = WizardData.GetLinkColor(ControlItem);
             VisitedLinkColor = WizardData.GetLinkColor(ControlItem);
