@@ -84,54 +84,54 @@ namespace Velneto.LorsaTix.Wizard
         /// <summary>
         /// the list of documentation
         /// </summary>
-        private List<List<String>> _xmlItemsDocs = new List<List<String>>();
+        private List<List<String>> _xmlItemsDocumentation = new List<List<String>>();
 
         /// <summary>
         /// the list of drivers 
         /// </summary>
-        private List<List<String>> _xmlItemsDrvs = new List<List<String>>();
+        private List<List<String>> _xmlItemsDrivers = new List<List<String>>();
 
-        private List<List<String>> _xmlItemsDrAp = new List<List<String>>();
+        private List<List<String>> _xmlItemsDriverApps = new List<List<String>>();
 
         /// <summary>
         /// the list of applications
         /// </summary>
-        private List<List<String>> _xmlItemsApps = new List<List<String>>();
+        private List<List<String>> _xmlItemsApplications = new List<List<String>>();
 
         /// <summary>
         /// the list of languages
         /// </summary>
-        private List<List<String>> _xmlItemsLang = new List<List<String>>();
+        private List<List<String>> _xmlItemsLanguages = new List<List<String>>();
 
         /// <summary>
         /// the general options
         /// </summary>
-        private List<List<String>> _xmlItemsGnrl = new List<List<String>>();
+        private List<List<String>> _xmlItemsGeneral = new List<List<String>>();
 
         /// <summary>
         /// list of drvlets
         /// </summary>
-        private List<List<string>> _xmlItemsDvlt = new List<List<string>>();
+        private List<List<string>> _xmlItemsDrvlets = new List<List<string>>();
 
         /// <summary>
         /// list of drvlet installers
         /// </summary>
-        private List<List<String>> _xmlItemsDvIn = new List<List<String>>();
+        private List<List<String>> _xmlItemsDrvletInstallers = new List<List<String>>();
 
         /// <summary>
         /// list of drvlet configs
         /// </summary>
-        private List<List<String>> _xmlItemsDvCf = new List<List<String>>();
+        private List<List<String>> _xmlItemsDrvletConfigs = new List<List<String>>();
 
         /// <summary>
         /// the list of in use items
         /// </summary>
-        private List<List<String>> _xmlItemsInus = new List<List<String>>();
+        private List<List<String>> _xmlItemsInUse = new List<List<String>>();
 
         /// <summary>
         /// the overriden xml setting from the last wizard
         /// </summary>
-        private List<List<String>> _xmlItemsOver = new List<List<String>>();
+        private List<List<String>> _xmlItemsOverrides = new List<List<String>>();
 
         /// <summary>
         /// the primary function that we run when we want to use helper
@@ -154,7 +154,7 @@ namespace Velneto.LorsaTix.Wizard
             }
 
             // start finding the parameters and reading the manifest
-            string paramindi = "-t \"helperinput.xml\"" + (haveSetupTxt ? "" : " -ns");
+            string helperArguments = "-t \"helperinput.xml\"" + (haveSetupTxt ? "" : " -ns");
             if (!String.IsNullOrEmpty(parameterCommand))
             {
                 // A caller-supplied command must name the input file, either directly or through
@@ -167,7 +167,7 @@ namespace Velneto.LorsaTix.Wizard
 
                 // The caller's command replaces the default arguments entirely, so it must carry
                 // its own -t and -ns switches.
-                paramindi = parameterCommand.Replace("$HELPERXML$", "helperinput.xml");
+                helperArguments = parameterCommand.Replace("$HELPERXML$", "helperinput.xml");
             }
 
             String resultsFile;
@@ -183,40 +183,39 @@ namespace Velneto.LorsaTix.Wizard
                 OsLog.WriteDebugMessage("   results input: " + inputFile);
 
                 // create the 'in' file, since this is once, we can use the short-hand writer
-                string ddest = OsCfg.GetLogFile("helperinput.xml", true);
-                using (System.IO.StreamWriter ow = new System.IO.StreamWriter(System.IO.File.Open(inputFile, FileMode.Create), System.Text.Encoding.UTF8))
+                string inputLogFile = OsCfg.GetLogFile("helperinput.xml", true);
+                using (System.IO.StreamWriter writer = new System.IO.StreamWriter(System.IO.File.Open(inputFile, FileMode.Create), System.Text.Encoding.UTF8))
                 {
-                    ow.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                    ow.WriteLine("<setuphelper>");
-                    ow.WriteLine("\t<format>UTF8</format>");
+                    writer.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+                    writer.WriteLine("<setuphelper>");
+                    writer.WriteLine("\t<format>UTF8</format>");
                     // Values are written unescaped into the XML. A root directory or results path
                     // containing XML special characters would produce input the helper cannot
                     // parse.
-                    ow.WriteLine("\t<rootdir>" + OsFile.PathBase(Helper.RootDirectory, true) + "</rootdir>");
-                    ow.WriteLine("\t<resultsfile>" + resultsFile + "</resultsfile>");
+                    writer.WriteLine("\t<rootdir>" + OsFile.PathBase(Helper.RootDirectory, true) + "</rootdir>");
+                    writer.WriteLine("\t<resultsfile>" + resultsFile + "</resultsfile>");
 
                     // not everyone needs this
                     if (lines != null)
                     {
-                        foreach (string l in lines)
+                        foreach (string line in lines)
                         {
                             // Each extra line is written as raw XML inside the setuphelper
                             // element, so callers must pass well-formed elements.
-                            ow.WriteLine("\t" + l);
+                            writer.WriteLine("\t" + line);
                         }
                     }
 
-                    ow.WriteLine("</setuphelper>");
-                    ow.Close();
+                    writer.WriteLine("</setuphelper>");
+                    writer.Close();
                 }
 
                 // copy the 'in' file to the log, retrying to be safe
-                int i;
                 // The copy is tried up to five times, 100 ms apart, so about half a second at
                 // most. A failure after the last try is not reported and the run goes on.
-                for (i = 0; i < 5; i++)
+                for (int i = 0; i < 5; i++)
                 {
-                    if (OsFile.Copy(inputFile, ddest, false, false))
+                    if (OsFile.Copy(inputFile, inputLogFile, false, false))
                     {
                         break;
                     }
@@ -232,7 +231,7 @@ namespace Velneto.LorsaTix.Wizard
 
             // now start and run the thing...and wait to get back the results that it finishes its job.
             System.Diagnostics.Process helper = new System.Diagnostics.Process();
-            helper.StartInfo = new System.Diagnostics.ProcessStartInfo(helperExe, paramindi);
+            helper.StartInfo = new System.Diagnostics.ProcessStartInfo(helperExe, helperArguments);
             try
             {
                 // Each failure path deletes the temp input before returning, so no stale input is
@@ -295,16 +294,16 @@ namespace Velneto.LorsaTix.Wizard
             }
 
             // read our sections into our xml cache
-            this._xmlItemsDocs = WizardXml.ReadSection(resultsFile, "documentation", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsDrvs = WizardXml.ReadSection(resultsFile, "drivers", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsDrAp = WizardXml.ReadSection(resultsFile, "driverapps", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsApps = WizardXml.ReadSection(resultsFile, "applications", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsLang = WizardXml.ReadSection(resultsFile, "languages", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsGnrl = WizardXml.ReadSection(resultsFile, "general", WizardXml.WizardXmlType.Value, false, "setupresults");
-            this._xmlItemsDvlt = WizardXml.ReadSection(resultsFile, "drvlets", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsDvIn = WizardXml.ReadSection(resultsFile, "drvletinstallers", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsDvCf = WizardXml.ReadSection(resultsFile, "drvletconfigs", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
-            this._xmlItemsInus = WizardXml.ReadSection(resultsFile, "inuse", WizardXml.WizardXmlType.InUse, false, "setupresults");
+            this._xmlItemsDocumentation = WizardXml.ReadSection(resultsFile, "documentation", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsDrivers = WizardXml.ReadSection(resultsFile, "drivers", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsDriverApps = WizardXml.ReadSection(resultsFile, "driverapps", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsApplications = WizardXml.ReadSection(resultsFile, "applications", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsLanguages = WizardXml.ReadSection(resultsFile, "languages", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsGeneral = WizardXml.ReadSection(resultsFile, "general", WizardXml.WizardXmlType.Value, false, "setupresults");
+            this._xmlItemsDrvlets = WizardXml.ReadSection(resultsFile, "drvlets", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsDrvletInstallers = WizardXml.ReadSection(resultsFile, "drvletinstallers", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsDrvletConfigs = WizardXml.ReadSection(resultsFile, "drvletconfigs", WizardXml.WizardXmlType.PathAndInstall, false, "setupresults");
+            this._xmlItemsInUse = WizardXml.ReadSection(resultsFile, "inuse", WizardXml.WizardXmlType.InUse, false, "setupresults");
 
             // well we have to do this now, since the setup that reads these overriden settings are not run with any idea what the user
             // put in the setupwizard UI, we need to go find the old xml files for settings and apply those settings on our list we just loaded
@@ -351,7 +350,7 @@ namespace Velneto.LorsaTix.Wizard
             }
 
             // read that file overrides please
-            this._xmlItemsOver = WizardXml.ReadSection(xmlfile, "overrides", WizardXml.WizardXmlType.Normal, false, "setupwizard");
+            this._xmlItemsOverrides = WizardXml.ReadSection(xmlfile, "overrides", WizardXml.WizardXmlType.Normal, false, "setupwizard");
         }
 
         /// <summary>
@@ -378,79 +377,79 @@ namespace Velneto.LorsaTix.Wizard
         /// <returns>returns null for not found otherwise the file path</returns>
         public string FindItem(Section section, string item, ref bool install)
         {
-            bool iss = true;
-            List<List<String>> mem;
+            bool isInstallSection = true;
+            List<List<String>> items;
             switch (section)
             {
                 case Section.Documentation:
                     {
-                        mem = this._xmlItemsDocs;
+                        items = this._xmlItemsDocumentation;
                         break;
                     }
 
                 case Section.Drivers:
                     {
-                        mem = this._xmlItemsDrvs;
+                        items = this._xmlItemsDrivers;
                         break;
                     }
                 
                 case Section.DriverApps:
                     {
-                        mem = this._xmlItemsDrAp;
+                        items = this._xmlItemsDriverApps;
                         break;
                     }
 
                 case Section.Applications:
                     {
-                        mem = this._xmlItemsApps;
+                        items = this._xmlItemsApplications;
                         break;
                     }
 
                 case Section.Language:
                     {
-                        mem = this._xmlItemsLang;
+                        items = this._xmlItemsLanguages;
                         break;
                     }
 
                 case Section.General:
                     {
-                        mem = this._xmlItemsGnrl;
-                        iss = false;
+                        items = this._xmlItemsGeneral;
+                        isInstallSection = false;
                         break;
                     }
 
                 case Section.Drvlets:
                     {
-                        mem = this._xmlItemsDvlt;
-                        iss = false;
+                        items = this._xmlItemsDrvlets;
+                        isInstallSection = false;
                         break;
                     }
 
                 case Section.DrvletInsts:
                     {
-                        mem = this._xmlItemsDvIn;
-                        iss = false;
+                        items = this._xmlItemsDrvletInstallers;
+                        isInstallSection = false;
                         break;
                     }
 
                 case Section.DrvletCfgs:
                     {
-                        mem = this._xmlItemsDvCf;
-                        iss = false;
+                        items = this._xmlItemsDrvletConfigs;
+                        isInstallSection = false;
                         break;
                     }
 
                 case Section.InUse:
                     {
-                        mem = this._xmlItemsInus;
-                        iss = false;
+                        items = this._xmlItemsInUse;
+                        isInstallSection = false;
                         break;
                     }
 
                 case Section.Overrides:
                     {
-                        mem = this._xmlItemsOver;
-                        iss = false;
+                        items = this._xmlItemsOverrides;
+                        isInstallSection = false;
                         break;
                     }
 
@@ -458,7 +457,7 @@ namespace Velneto.LorsaTix.Wizard
                     {
                         // This is reached only for a value outside the enum, such as a cast
                         // integer. It keeps a new section from silently searching nothing.
-                        throw new InvalidEnumArgumentException("SetupHelper.cs: SetupHelperFindItem() missing case statement");
+                        throw new InvalidEnumArgumentException("SetupHelper.cs: FindItem() missing case statement");
                     }
             }
 
@@ -466,16 +465,16 @@ namespace Velneto.LorsaTix.Wizard
             // search key. The match works only when the cache holds the keys already lowercased,
             // and the first match wins when keys repeat.
             item = item.ToLowerInvariant();
-            foreach (List<String> l in mem)
+            foreach (List<String> row in items)
             {
-                if (l[0] != item)
+                if (row[0] != item)
                 {
                     continue;                      // next item
                 }
 
                 // A matching item with an empty path ends the whole search and returns null. Later
                 // duplicates of the same key are never considered.
-                if (String.IsNullOrEmpty(l[1]))
+                if (String.IsNullOrEmpty(row[1]))
                 {
                     break;                      // something wrong
                 }
@@ -483,9 +482,9 @@ namespace Velneto.LorsaTix.Wizard
                 // For the five install sections the third column carries the install flag, and
                 // only the exact text "1" means install. Every other section reports true, so
                 // callers should not rely on the flag for those sections.
-                install = iss ? (l[2] == "1") : true;
+                install = isInstallSection ? (row[2] == "1") : true;
 
-                return l[1];
+                return row[1];
             }
 
             return null;
@@ -502,10 +501,10 @@ namespace Velneto.LorsaTix.Wizard
             string image;
 
             // look through our list of languages we found
-            foreach (List<string> l in this._xmlItemsLang)
+            foreach (List<string> row in this._xmlItemsLanguages)
             {
                 image = Helper.DataDirectory;
-                image = OsFile.PathAppend(image, l[1]);
+                image = OsFile.PathAppend(image, row[1]);
                 image = OsFile.PathAppend(image, file);
                 if (File.Exists(image))
                 {
@@ -545,72 +544,72 @@ namespace Velneto.LorsaTix.Wizard
         /// <returns>the specified value or null if not there or error</returns>
         public String GetItemValue(Section section, string item, string attribute = "")
         {
-            List<List<String>> mem;
+            List<List<String>> items;
             switch (section)
             {
                 case Section.Documentation:
                     {
-                        mem = this._xmlItemsDocs;
+                        items = this._xmlItemsDocumentation;
                         break;
                     }
 
                 case Section.Drivers:
                     {
-                        mem = this._xmlItemsDrvs;
+                        items = this._xmlItemsDrivers;
                         break;
                     }
 
                 case Section.DriverApps:
                     {
-                        mem = this._xmlItemsDrAp;
+                        items = this._xmlItemsDriverApps;
                         break;
                     }
 
                 case Section.Applications:
                     {
-                        mem = this._xmlItemsApps;
+                        items = this._xmlItemsApplications;
                         break;
                     }
 
                 case Section.Language:
                     {
-                        mem = this._xmlItemsLang;
+                        items = this._xmlItemsLanguages;
                         break;
                     }
 
                 case Section.General:
                     {
-                        mem = this._xmlItemsGnrl;
+                        items = this._xmlItemsGeneral;
                         break;
                     }
 
                 case Section.Drvlets:
                     {
-                        mem = this._xmlItemsDvlt;
+                        items = this._xmlItemsDrvlets;
                         break;
                     }
 
                 case Section.DrvletInsts:
                     {
-                        mem = this._xmlItemsDvIn;
+                        items = this._xmlItemsDrvletInstallers;
                         break;
                     }
 
                 case Section.DrvletCfgs:
                     {
-                        mem = this._xmlItemsDvCf;
+                        items = this._xmlItemsDrvletConfigs;
                         break;
                     }
 
                 case Section.InUse:
                     {
-                        mem = this._xmlItemsInus;
+                        items = this._xmlItemsInUse;
                         break;
                     }
 
                 case Section.Overrides:
                     {
-                        mem = this._xmlItemsOver;
+                        items = this._xmlItemsOverrides;
                         break;
                     }
 
@@ -621,21 +620,21 @@ namespace Velneto.LorsaTix.Wizard
             }
 
             // well, first, we have to find the item they are referring to
-            List<String> use = null;
+            List<String> found = null;
             item = item.ToLowerInvariant();
-            foreach (List<String> l in mem)
+            foreach (List<String> row in items)
             {
-                if (l[0] != item)
+                if (row[0] != item)
                 {
                     continue;               // skip this one
                 }
 
-                use = l;
+                found = row;
                 break;
             }
 
             // A missing item is logged at debug level and returns null rather than throwing.
-            if (use == null)
+            if (found == null)
             {
                 OsLog.WriteDebugMessage("   item '" + item + "' not found in: " + section);
                 return null;
@@ -652,24 +651,24 @@ namespace Velneto.LorsaTix.Wizard
                 case Section.Applications:
                 case Section.Language:
                     {
-                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.PathAndInstall, use, attribute);
+                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.PathAndInstall, found, attribute);
                     }
 
                 case Section.General:
                     {
-                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.Value, use, attribute);
+                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.Value, found, attribute);
                     }
 
                 case Section.Drvlets:
                 case Section.DrvletInsts:
                 case Section.DrvletCfgs:
                     {
-                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.PathAndInstall, use, attribute);
+                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.PathAndInstall, found, attribute);
                     }
 
                 case Section.InUse:
                     {
-                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.InUse, use, attribute);
+                        return WizardXml.GetSectionAttribute(WizardXml.WizardXmlType.InUse, found, attribute);
                     }
 
                 // Overrides were read with Normal parsing, so the attribute is ignored and the
@@ -677,7 +676,7 @@ namespace Velneto.LorsaTix.Wizard
                 case Section.Overrides:
                     {
                         // just means that item has a value...and not a path listing
-                        return WizardXml.GetSectionTagValue(WizardXml.WizardXmlType.Normal, use);
+                        return WizardXml.GetSectionTagValue(WizardXml.WizardXmlType.Normal, found);
                     }
 
                 default:
@@ -702,21 +701,21 @@ namespace Velneto.LorsaTix.Wizard
         private void CleanUpLanguages()
         {
             // add what we are going to want to add to this list
-            List<string> xtra = new List<string>();
-            xtra.Add("LanguageC");
-            xtra.Add("common");
+            List<string> extra = new List<string>();
+            extra.Add("LanguageC");
+            extra.Add("common");
             // The extra entry has only a name and a directory, with no install column. It is added
             // before the directory check below, so it survives only when its folder exists under
             // the data directory.
-            this._xmlItemsLang.Add(xtra);
+            this._xmlItemsLanguages.Add(extra);
 
             // clean up this section for non supported directories and add up my extra ones
-            for (int i = 0; i < this._xmlItemsLang.Count; i++)
+            for (int i = 0; i < this._xmlItemsLanguages.Count; i++)
             {
-                string dir = OsFile.PathAppend(Helper.DataDirectory, this._xmlItemsLang[i][1]);
+                string dir = OsFile.PathAppend(Helper.DataDirectory, this._xmlItemsLanguages[i][1]);
                 if (!Directory.Exists(dir))
                 {
-                    this._xmlItemsLang.RemoveAt(i);
+                    this._xmlItemsLanguages.RemoveAt(i);
                     i--;
                 }
             }
@@ -747,9 +746,9 @@ namespace Velneto.LorsaTix.Wizard
             // now look for the exes to see which ones are available
             if (OsCfg.IsOs64bit())
             {
-                foreach (string i in places)
+                foreach (string place in places)
                 {
-                    cur = OsFile.PathSet(i);
+                    cur = OsFile.PathSet(place);
                     cur = OsFile.PathAppend(cur, "helper64.exe");
                     if (File.Exists(cur))
                     {
@@ -760,9 +759,9 @@ namespace Velneto.LorsaTix.Wizard
             }
 
             // no 64 bit version so look for the 32 bit version
-            foreach (string i in places)
+            foreach (string place in places)
             {
-                cur = OsFile.PathSet(i);
+                cur = OsFile.PathSet(place);
                 cur = OsFile.PathAppend(cur, "helper.exe");
                 if (File.Exists(cur))
                 {
