@@ -135,7 +135,7 @@ namespace Velneto.LorsaTix.SetupWizard
 					{
 						if ( _mainForm.SetupNeededForSection( MainForm.InstallSection.Hardware ) )
 						{
-							returnCode = 88;
+							returnCode = (int)WizardData.WizardError.Codes.HardwareNeeded;
 						}
 					}
 					break;
@@ -198,19 +198,19 @@ namespace Velneto.LorsaTix.SetupWizard
 		static void ProcessCommandLine(string[] args)
 		{
 			// copy them to a string so we can use nice string functions
-			string space = "";
+			string commandLine = "";
 			// Joins the arguments with spaces only for the log line. Parsing below uses the
 			// original array.
 			for(int i = 0; i < args.Length; i++)
 			{
 				if ( i != 0 )
-					space += " ";
-				space += args[i];
+					commandLine += " ";
+				commandLine += args[i];
 			}
-			OsLog.WriteDebugMessageAlways( "arguments: " + space, 0 );
+			OsLog.WriteDebugMessageAlways( "arguments: " + commandLine, 0 );
 
 		    string arg;
-			int driveletIndex = -1;
+			int drvletIndex = -1;
 
 		    for(int i = 0; i < args.Length; i++)
 		    {
@@ -224,7 +224,7 @@ namespace Velneto.LorsaTix.SetupWizard
 					// again.
 					if ( argU == "-DRVLETEND" )
 					{
-						driveletIndex = -1;
+						drvletIndex = -1;
 					}
 					else if ( argU.EndsWith( "64" ) )
 					{
@@ -248,18 +248,18 @@ namespace Velneto.LorsaTix.SetupWizard
 						// parsed as wizard options.
 						_cmdLineDrvletName.Add( arg.Substring( 1 ) );
 						_cmdLineDrvletArgs.Add( "" );
-						driveletIndex = _cmdLineDrvletArgs.Count - 1;
+						drvletIndex = _cmdLineDrvletArgs.Count - 1;
 					}
 					continue;
 				}
 
 				// While an entry is open, every argument belongs to it, including ones like "-S"
 				// or "-HI".
-				if ( driveletIndex != -1 )
+				if ( drvletIndex != -1 )
 				{
-					if ( _cmdLineDrvletArgs[driveletIndex] != "" )
-						_cmdLineDrvletArgs[driveletIndex] += " ";
-					_cmdLineDrvletArgs[driveletIndex] += arg;
+					if ( _cmdLineDrvletArgs[drvletIndex] != "" )
+						_cmdLineDrvletArgs[drvletIndex] += " ";
+					_cmdLineDrvletArgs[drvletIndex] += arg;
 					continue;
 				}
 
