@@ -70,17 +70,17 @@ namespace Velneto.LorsaTix.SetupWizard
         protected void InstallHelperEnd()
         {
             // output reboot exit code
-            string s = "";
+            string restart = "";
             // Only NoError gives an empty restart flag. Any code other than the two reboot codes
             // is logged as "N".
             switch (_installhelperWizardErrorCode)
             {
                 case WizardData.WizardError.Codes.NoError: break;
-                case WizardData.WizardError.Codes.Reboot: s = "S"; break;
-                case WizardData.WizardError.Codes.RebootAndReInstall: s = "S R"; break;
-                default: s = "N"; break;
+                case WizardData.WizardError.Codes.Reboot: restart = "S"; break;
+                case WizardData.WizardError.Codes.RebootAndReInstall: restart = "S R"; break;
+                default: restart = "N"; break;
             }
-            InstallHelperLog("RESTART - " + s + " (S means yes); R means re-install");
+            InstallHelperLog("RESTART - " + restart + " (S means yes); R means re-install");
 
             // output error type
             InstallHelperLog("exit code: {0} {1}", ((int)_installhelperWizardErrorCode).ToString(), _installhelperWizardErrorCode.ToString());
@@ -131,16 +131,16 @@ namespace Velneto.LorsaTix.SetupWizard
             }
 
             string[] files, dirs;
-            string f;
+            string target;
 
             // Files are copied before subdirectories. The first failure aborts the rest of the
             // walk, leaving a partial copy behind.
             files = Directory.GetFiles(source);
             foreach (string file in files)
             {
-                f = OsFile.PathSet(dest);
-                f = OsFile.PathAppend(f, OsFile.PathSplit(file));
-                code = InstallHelperCopyFile(file, f, null, forceReInstallForReboot);
+                target = OsFile.PathSet(dest);
+                target = OsFile.PathAppend(target, OsFile.PathSplit(file));
+                code = InstallHelperCopyFile(file, target, null, forceReInstallForReboot);
                 if (code != WizardData.WizardError.Codes.NoError)
                     return InstallHelperWizardErrorCode(code, msg, forceReInstallForReboot, returnNoErrorIfReboot, false);
             }
@@ -148,11 +148,11 @@ namespace Velneto.LorsaTix.SetupWizard
             dirs = Directory.GetDirectories(source);
             foreach (string dir in dirs)
             {
-                f = OsFile.PathSet(dest);
-                f = OsFile.PathAppend(f, OsFile.PathSplit(dir));
+                target = OsFile.PathSet(dest);
+                target = OsFile.PathAppend(target, OsFile.PathSplit(dir));
                 // Subdirectories are copied with returnNoErrorIfReboot set, while the caller's own
                 // flag still governs the return value at this level.
-                code = InstallHelperCopyDir(dir, f, null, forceReInstallForReboot, true);
+                code = InstallHelperCopyDir(dir, target, null, forceReInstallForReboot, true);
                 if (code != WizardData.WizardError.Codes.NoError)
                     return InstallHelperWizardErrorCode(code, msg, forceReInstallForReboot, returnNoErrorIfReboot, false);
             }
@@ -171,20 +171,20 @@ namespace Velneto.LorsaTix.SetupWizard
                 return InstallHelperWizardErrorCode(WizardData.WizardError.Codes.Unexpected, msg, forceReInstallForReboot, returnNoErrorIfReboot, false);
             }
 
-            string txt = "File Copy: {0}";
+            string logFormat = "File Copy: {0}";
 
             bool failed;
-            int dt;
+            int timestamp;
 
             // A skipped file still reports NoError, so the caller treats "already newer" the same
             // as "copied".
             if (OsFile.Exists(dest))
             {
-                txt = "File Overwrite: {0}";
+                logFormat = "File Overwrite: {0}";
 
                 // copy only if dest does not exist or it is older or this module has a higher version than the existing one
 
-                dt = OsFile.CompareTimestamp(source, dest, out failed);
+                timestamp = OsFile.CompareTimestamp(source, dest, out failed);
                 if (failed)
                 {
                     OsLog.WriteMessage("unable to get file information");
@@ -197,7 +197,7 @@ namespace Velneto.LorsaTix.SetupWizard
                     // A source of higher version is copied even when it is older than the
                     // destination. Otherwise a file is copied only when it is neither older nor
                     // of lower version.
-                    if (dt < 0 && version <= 0)
+                    if (timestamp < 0 && version <= 0)
                     {
                         OsLog.WriteDebugMessage("do not copy <" + source + "> is older than <" + dest + ">");
                         return InstallHelperWizardErrorCode(WizardData.WizardError.Codes.NoError, msg, forceReInstallForReboot, returnNoErrorIfReboot, false);
@@ -211,7 +211,7 @@ namespace Velneto.LorsaTix.SetupWizard
                 }
             }
 
-            WizardData.WizardError.Codes code = InstallHelperLogPath(txt, dest, false);
+            WizardData.WizardError.Codes code = InstallHelperLogPath(logFormat, dest, false);
             if (code != WizardData.WizardError.Codes.NoError)
             {
                 return InstallHelperWizardErrorCode(code, msg, forceReInstallForReboot, returnNoErrorIfReboot, false);
@@ -280,7 +280,7 @@ namespace Velneto.LorsaTix.SetupWizard
 
             // The uninstall command quotes both paths so that spaces in the install folder
             // survive.
-            string useString = "\"" + _installhelperUnwizardExe + "\" -uil \"" + _installhelperInstallLog + "\" -64";
+            string uninstallString = "\"" + _installhelperUnwizardExe + "\" -uil \"" + _installhelperInstallLog + "\" -64";
             string regPath = "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\kadrvlet " + WizardData.TitleRegistry;
             Microsoft.Win32.RegistryKey registryKey;
 
@@ -293,10 +293,10 @@ namespace Velneto.LorsaTix.SetupWizard
                     return InstallHelperWizardErrorCode(WizardData.WizardError.Codes.InstallRegUpdateFail, msgbase, forceReInstallForReboot, true, false);
                 }
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
                 InstallHelperLogError("unable to create uninstall entry: {0}", regPath);
-                OsLog.WriteMessage("exception: " + z.Message);
+                OsLog.WriteMessage("exception: " + ex.Message);
                 return InstallHelperWizardErrorCode(WizardData.WizardError.Codes.InstallRegUpdateFail, msgbase, forceReInstallForReboot, true, false);
             }
 
@@ -309,7 +309,7 @@ namespace Velneto.LorsaTix.SetupWizard
             if (code == WizardData.WizardError.Codes.NoError &&  !String.IsNullOrEmpty(displayIcon))
                 code = InstallHelperRegSetValue(registryKey, "DisplayIcon", displayIcon);
             if (code == WizardData.WizardError.Codes.NoError)
-                code = InstallHelperRegSetValue(registryKey, "UninstallString", useString);
+                code = InstallHelperRegSetValue(registryKey, "UninstallString", uninstallString);
             if (code == WizardData.WizardError.Codes.NoError)
                 code = InstallHelperRegSetValue(registryKey, "Publisher", WizardData.Publisher);
             if (code == WizardData.WizardError.Codes.NoError)
@@ -404,8 +404,8 @@ namespace Velneto.LorsaTix.SetupWizard
             // it.
             foreach (string dir in uncreatedDirs)
             {
-                string t = String.Format("Made Dir: {0}\r\n", dir);
-                if (!OsFile.WriteAppend(_installhelperInstallLog, t, null, true, false, retryCount))
+                string line = String.Format("Made Dir: {0}\r\n", dir);
+                if (!OsFile.WriteAppend(_installhelperInstallLog, line, null, true, false, retryCount))
                 {
                     OsLog.WriteMessage("unable to write to install log file: " + _installhelperInstallLog);
                     return InstallHelperWizardErrorCode(WizardData.WizardError.Codes.InstallLogUpdateFail, null, false, false, false);
@@ -503,32 +503,32 @@ namespace Velneto.LorsaTix.SetupWizard
             // Subdirectories are printed before files.
             DirectoryInfo[] diSub = di.GetDirectories(pattern);
             FileInfo[] fi = di.GetFiles(pattern);
-            DateTime t;
+            DateTime created;
 
             foreach (DirectoryInfo d in diSub)
             {
-                t = d.CreationTime;
-                string e = t.ToString("MM/dd/yyyy hh:mm:ss.fff tt   ");
-                e += (d.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly ? "r" : " ";
-                e += (d.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden ? "h" : " ";
-                e += (d.Attributes & FileAttributes.System) == FileAttributes.System ? "s" : " ";
+                created = d.CreationTime;
+                string line = created.ToString("MM/dd/yyyy hh:mm:ss.fff tt   ");
+                line += (d.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly ? "r" : " ";
+                line += (d.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden ? "h" : " ";
+                line += (d.Attributes & FileAttributes.System) == FileAttributes.System ? "s" : " ";
                 // Directories show <DIR> in the 15-character size column, so they line up with
                 // file sizes.
-                e += "<DIR>".PadLeft(15);
-                e += " " + d.Name;
-                sw.WriteLine(e);
+                line += "<DIR>".PadLeft(15);
+                line += " " + d.Name;
+                sw.WriteLine(line);
             }
 
             foreach (FileInfo f in fi)
             {
-                t = f.CreationTime;
-                string e = t.ToString("MM/dd/yyyy hh:mm:ss.fff tt   ");
-                e += (f.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly ? "r" : " ";
-                e += (f.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden ? "h" : " ";
-                e += (f.Attributes & FileAttributes.System) == FileAttributes.System ? "s" : " ";
-                e += f.Length.ToString("N0").PadLeft(15);
-                e += " " + f.Name;
-                sw.WriteLine(e);
+                created = f.CreationTime;
+                string line = created.ToString("MM/dd/yyyy hh:mm:ss.fff tt   ");
+                line += (f.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly ? "r" : " ";
+                line += (f.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden ? "h" : " ";
+                line += (f.Attributes & FileAttributes.System) == FileAttributes.System ? "s" : " ";
+                line += f.Length.ToString("N0").PadLeft(15);
+                line += " " + f.Name;
+                sw.WriteLine(line);
             }
 
             if (recursive)
@@ -555,15 +555,15 @@ namespace Velneto.LorsaTix.SetupWizard
 
             string oldValue = null;
 
-            string useName = registryKey.Name;
+            string keyName = registryKey.Name;
             int regRootIndex = -1;
             for (int i = 0; i < regRoot.Length; i++)
             {
-                if (useName.StartsWith(regRoot[i]))
+                if (keyName.StartsWith(regRoot[i]))
                 {
                     // The +1 drops the backslash after the root name. For example,
                     // HKEY_LOCAL_MACHINE\Software\X gives index 2 and the name Software\X.
-                    useName = useName.Substring(regRoot[i].Length + 1);
+                    keyName = keyName.Substring(regRoot[i].Length + 1);
                     regRootIndex = i;
                     break;
                 }
@@ -574,19 +574,19 @@ namespace Velneto.LorsaTix.SetupWizard
                 return WizardData.WizardError.Codes.InstallRegUpdateFail;
             }
 
-            object v;
+            object current;
             try
             {
                 // The previous value is recorded only when it is a string. Other types are
                 // overwritten without a "RegDB Old" line.
-                v = registryKey.GetValue(name);
-                if (v != null && v is System.String)
-                    oldValue = (string)v;
+                current = registryKey.GetValue(name);
+                if (current != null && current is System.String)
+                    oldValue = (string)current;
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
-                InstallHelperLogError("unable to get current value: {0}", useName + "\\" + name);
-                OsLog.WriteMessage("exception: " + z.Message);
+                InstallHelperLogError("unable to get current value: {0}", keyName + "\\" + name);
+                OsLog.WriteMessage("exception: " + ex.Message);
                 return WizardData.WizardError.Codes.InstallRegUpdateFail;
             }
 
@@ -594,10 +594,10 @@ namespace Velneto.LorsaTix.SetupWizard
             {
                 registryKey.SetValue(name, value);
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
-                InstallHelperLogError("unable to set current value: {0}", useName + "\\" + name);
-                OsLog.WriteMessage("exception: " + z.Message);
+                InstallHelperLogError("unable to set current value: {0}", keyName + "\\" + name);
+                OsLog.WriteMessage("exception: " + ex.Message);
                 return WizardData.WizardError.Codes.InstallRegUpdateFail;
             }
 
@@ -605,7 +605,7 @@ namespace Velneto.LorsaTix.SetupWizard
 
             // Log lines are written only after SetValue succeeds, so the log lists only values
             // that were actually changed.
-            code = InstallHelperLog("RegDB Key: {0}", useName);
+            code = InstallHelperLog("RegDB Key: {0}", keyName);
             if (code != WizardData.WizardError.Codes.NoError) return code;
 
             code = InstallHelperLog("RegDB Val: {0}", value);
