@@ -224,7 +224,7 @@ namespace Velneto.LorsaTix.Wizard
       Silent = false;
       HideScreen = false;
 
-      WizardDataError();
+      ClearError();
 
       RemovedSections = new List<WizardSection>();
 
@@ -690,9 +690,7 @@ namespace Velneto.LorsaTix.Wizard
       if (Type == WizardData.InstallType.GenericApp)
       {
         // get data from file
-        List<List<string>> settings = new List<List<string>>();
-
-        settings = WizardXml.ReadSection(setupWizardXml, "genapp", WizardXml.WizardXmlType.Normal, noFileOk);
+        List<List<string>> settings = WizardXml.ReadSection(setupWizardXml, "genapp", WizardXml.WizardXmlType.Normal, noFileOk);
         foreach (List<string> oneSetting in settings)
         {
           string tag = oneSetting[0];
@@ -755,9 +753,7 @@ namespace Velneto.LorsaTix.Wizard
       if (Type == WizardData.InstallType.Drvlet)
       {
         // get data from file
-        List<List<string>> settings = new List<List<string>>();
-
-        settings = WizardXml.ReadSection(setupWizardXml, "drvlet", WizardXml.WizardXmlType.Normal, noFileOk);
+        List<List<string>> settings = WizardXml.ReadSection(setupWizardXml, "drvlet", WizardXml.WizardXmlType.Normal, noFileOk);
         foreach (List<string> oneSetting in settings)
         {
           string tag = oneSetting[0];
@@ -838,14 +834,14 @@ namespace Velneto.LorsaTix.Wizard
       // the mainscreen is used as a family set, because it can include the dynamic version on via canvas
       MainScreenText = WizardData.ReadXmlDrawText(setupWizardXml, noFileOk,
         prefix, ref fontSizes,
-        @"mainscreentext", @copyright, 10,
+        @"mainscreentext", copyright, 10,
         null, null, 28, 0, 0, 11, ContentAlignment.BottomLeft);
 
       // the mainscreen title is not used
       MainScreenTitle = WizardData.ReadXmlDrawText(setupWizardXml, noFileOk,
         "", ref fontSizes,
-        @"mainscreentitle", @Title, 20,
-        Color.Black, null, 22, 0, 82, 00, ContentAlignment.TopLeft);
+        @"mainscreentitle", Title, 20,
+        Color.Black, null, 22, 0, 82, 0, ContentAlignment.TopLeft);
 
       MainScreenImageSize = WizardData.ReadXmlDrawText(setupWizardXml, noFileOk,
         "", ref fontSizes,
@@ -870,7 +866,6 @@ namespace Velneto.LorsaTix.Wizard
       wizardText.OffsetRight = offsetRight;
       wizardText.OffsetTop = offsetTop;
       wizardText.OffsetBottom = offsetBottom;
-      wizardText.FontSize = fontSize;
       wizardText.Alignment = contentAlignment;
 
       // The order of these names sets the indexes used below; change both together.
@@ -1218,7 +1213,7 @@ namespace Velneto.LorsaTix.Wizard
     public static bool ForceServerInstall { get; set; }
     public static bool ForceNoServerInstall { get; set; }
 
-    static void WizardDataError()
+    static void ClearError()
     {
       ErrorCode = WizardError.Codes.NoError;
       Error1 = "";
@@ -1274,7 +1269,7 @@ namespace Velneto.LorsaTix.Wizard
     static void ReadInstall(string setupWizardXml, bool noFileOk = false)
     {
       // get data from file
-      List<string> sectionNames = new List<string>();
+      List<string> sectionNames;
 
       // Loads once; later calls do not read the file again.
       if (_initializedInstall == true)
@@ -1432,11 +1427,11 @@ namespace Velneto.LorsaTix.Wizard
       // make sure we use the right number for mapped models
       modelNumber = ModelGetActualNumber(modelNumber);
 
-      for (int count = 0; count < _modelNumbers.Count; ++count)
+      for (int index = 0; index < _modelNumbers.Count; ++index)
       {
-        if (_modelNumbers[count] == modelNumber)
+        if (_modelNumbers[index] == modelNumber)
         {
-          return _modelPairingIds[count];
+          return _modelPairingIds[index];
         }
       }
 
@@ -1449,11 +1444,11 @@ namespace Velneto.LorsaTix.Wizard
       // make sure we use the right number for mapped models
       modelNumber = ModelGetActualNumber(modelNumber);
 
-      for (int count = 0; count < _modelNumbers.Count; ++count)
+      for (int index = 0; index < _modelNumbers.Count; ++index)
       {
-        if (_modelNumbers[count] == modelNumber)
+        if (_modelNumbers[index] == modelNumber)
         {
-          return _modelUsbs[count];
+          return _modelUsbs[index];
         }
       }
 
@@ -1466,11 +1461,11 @@ namespace Velneto.LorsaTix.Wizard
       // make sure we use the right number for mapped models
       modelNumber = ModelGetActualNumber(modelNumber);
 
-      for (int count = 0; count < _modelNumbers.Count; ++count)
+      for (int index = 0; index < _modelNumbers.Count; ++index)
       {
-        if (_modelNumbers[count] == modelNumber)
+        if (_modelNumbers[index] == modelNumber)
         {
-          return _modelLinks[count];
+          return _modelLinks[index];
         }
       }
       return "";
@@ -1481,11 +1476,11 @@ namespace Velneto.LorsaTix.Wizard
       // make sure we use the right number for mapped models
       modelNumber = ModelGetActualNumber(modelNumber);
 
-      for (int count = 0; count < _modelNumbers.Count; ++count)
+      for (int index = 0; index < _modelNumbers.Count; ++index)
       {
-        if (_modelNumbers[count] == modelNumber)
+        if (_modelNumbers[index] == modelNumber)
         {
-          return _modelSwKeys[count];
+          return _modelSwKeys[index];
         }
       }
       return "";
@@ -1516,7 +1511,7 @@ namespace Velneto.LorsaTix.Wizard
     static void ReadModels(string setupWizardXml, bool noFileOk = false)
     {
       // get data from file
-      List<List<string>> models = new List<List<string>>();
+      List<List<string>> models;
 
       if (_initializedModels == true)
       {
@@ -1945,7 +1940,7 @@ namespace Velneto.LorsaTix.Wizard
                     uint count = 0;
                     // The font is also added through GDI so controls drawn with GDI can find it;
                     // the returned handle is not kept.
-                    IntPtr ignore = AddFontMemResourceEx(pointer, (uint)fontLength, IntPtr.Zero, ref count);
+                    AddFontMemResourceEx(pointer, (uint)fontLength, IntPtr.Zero, ref count);
                   }
 
                   // load the font into the private colleciton
