@@ -185,15 +185,15 @@ namespace Velneto.LorsaTix.Wizard
 
             int iHeightDropdown = 0;
             int iMaxImageHeight = 0;
-            for (int icount = 0; icount < m_listImages.Count; icount++)
+            for (int iIndex = 0; iIndex < m_listImages.Count; iIndex++)
             {
                 // remember we are owner draw so we really don't care about the actual items added
                 Items.Add(new object());
 
                 // Make sure that ItemHeight is right
-                if (m_listImages[icount].Height + (m_iBorderTopBot * 2) > iMaxImageHeight)
+                if (m_listImages[iIndex].Height + (m_iBorderTopBot * 2) > iMaxImageHeight)
                 {
-                    iMaxImageHeight = m_listImages[icount].Height + (m_iBorderTopBot * 2);
+                    iMaxImageHeight = m_listImages[iIndex].Height + (m_iBorderTopBot * 2);
                 }
             }
             // Every entry gets the height of the tallest padded picture, so the list height is

@@ -92,9 +92,9 @@ namespace Velneto.LorsaTix.Wizard
                 if (fill == true && backColor != null)
                 {
                     // fill area with back color
-                    using (SolidBrush scrollBrush = new SolidBrush((Color)backColor))
+                    using (SolidBrush backBrush = new SolidBrush((Color)backColor))
                     {
-                        graphics.FillRectangle(scrollBrush, 0, 0, bitmap.Width, bitmap.Height);
+                        graphics.FillRectangle(backBrush, 0, 0, bitmap.Width, bitmap.Height);
                     }
                 }
                 Size size = new Size(newRect.Width, newRect.Height);

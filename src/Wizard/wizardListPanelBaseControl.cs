@@ -138,7 +138,7 @@ namespace Velneto.LorsaTix.Wizard
             {
                 if (this._checked != value)
                 {
-                    CheckState = (value == true ? CheckState.Checked : CheckState.Unchecked); ;
+                    CheckState = (value == true ? CheckState.Checked : CheckState.Unchecked);
                     this._checked = value;
                     this.SyncGraphic();
                 }
@@ -240,7 +240,7 @@ namespace Velneto.LorsaTix.Wizard
             // Example: widthMax 400 with a 16-pixel graphic and a gap of 8 leaves 376 for the text
             // and description.
             int widthText = widthMax - NonTextWidth();
-            bool hasGraphic = (sizeGraphic == Size.Empty ? false : true);
+            bool hasGraphic = sizeGraphic != Size.Empty;
             SuspendLayout();
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
@@ -269,7 +269,7 @@ namespace Velneto.LorsaTix.Wizard
             if (hasGraphic)
             {
                 this._buttonGraphic = new PictureBox();
-                this._buttonGraphic.Anchor = ((AnchorStyles.Left | AnchorStyles.Right));
+                this._buttonGraphic.Anchor = AnchorStyles.Left | AnchorStyles.Right;
                 this._buttonGraphic.Click += internalControl_Click;
                 if (cursor != null)
                     this._buttonGraphic.Cursor = cursor;
@@ -293,7 +293,7 @@ namespace Velneto.LorsaTix.Wizard
             }
             this._buttonText = new LinkLabelEx();
             this._buttonText.AutoSize = true;
-            this._buttonText.Anchor = ((AnchorStyles.Left | AnchorStyles.Right));
+            this._buttonText.Anchor = AnchorStyles.Left | AnchorStyles.Right;
             this._buttonText.ActiveLinkColor = WizardData.GetForeColor(this._controlItem);
             this._buttonText.ForeColor = WizardData.GetForeColor(this._controlItem);
             this._buttonText.LinkBehavior = System.Windows.Forms.LinkBehavior.NeverUnderline;
